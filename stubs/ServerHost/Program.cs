@@ -3,6 +3,7 @@
 // runs every IOnLoad in ascending TypePriority, writes the tables as they stand to the output
 // folder, then makes one bot for each role named on the command line and prints its items.
 using System.Reflection;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,7 +22,10 @@ if (args.Length < 2)
     return 2;
 }
 
-var json = new JsonSerializerOptions { WriteIndented = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull };
+var json = new JsonSerializerOptions
+{
+    WriteIndented = true, DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
+};
 Type[] tables = [typeof(GlobalTable), typeof(TemplateTable), typeof(BotTable), typeof(LocaleTable)];
 string TableFile(string folder, Type table) => Path.Combine(folder, table.Name.Replace("Table", "").ToLowerInvariant() + ".json");
 
