@@ -71,16 +71,19 @@ public class TaskTurnInIndicatorTests
     }
 
     [Fact]
-    public void TraderPortraitsFollowTheInventoryWithinAFrame()
+    public void TraderPortraitsFollowTheInventoryWithinAFrameAndEveryStatusUpdate()
     {
-        var (frames, _) = Run("add ak74 Pockets\n");
+        var (frames, _) = Run("progress c_assembly 2\nupdate\nremove ak74\n");
 
         Assert.Contains("portrait prapor: icon on \"Hand-in ready\"; other icon off", frames[1]);
         // Never for an unavailable trader, though its row can hand in.
         Assert.Contains("portrait therapist: icon off", frames[1]);
         Assert.Contains("row unavailable: icon on", frames[1]);
         Assert.Contains("portrait mechanic: icon off", frames[1]);
-        Assert.Contains("portrait mechanic: icon on", frames[2]);
+        // A portrait does not follow progress, but follows its status update and the inventory.
+        Assert.Contains("portrait mechanic: icon off", frames[2]);
+        Assert.Contains("portrait mechanic: icon on", frames[3]);
+        Assert.Contains("portrait mechanic: icon off", frames[4]);
     }
 
     [Fact]
