@@ -123,19 +123,21 @@ for (string? line; (line = Console.ReadLine()) != null;)
 {
     string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
     string rest = words.Length > 1 ? words[1] : "";
+    string[] arguments = rest.Split(' ');
+    string[] setting = rest.Split('=');
     switch (words.FirstOrDefault())
     {
         case "add":
-            controller.InventoryController.AddItem(rest.Split(' ')[0], Enum.Parse<EPlayerItems>(rest.Split(' ')[1]));
+            controller.InventoryController.AddItem(arguments[0], Enum.Parse<EPlayerItems>(arguments[1]));
             break;
         case "remove":
             controller.InventoryController.RemoveItem(rest);
             break;
         case "set":
-            plugins.SelectMany(plugin => plugin.Config.Entries).First(entry => entry.Key == rest.Split('=')[0].Trim()).SetSerialized(rest.Split('=')[1].Trim(), true);
+            plugins.SelectMany(plugin => plugin.Config.Entries).First(entry => entry.Key == setting[0].Trim()).SetSerialized(setting[1].Trim(), true);
             break;
         case "progress":
-            checkers[rest.Split(' ')[0]].CurrentValue = double.Parse(rest.Split(' ')[1]);
+            checkers[arguments[0]].CurrentValue = double.Parse(arguments[1]);
             break;
         case "update":
             traders.ForEach(trader => trader.Avatar.UpdateConditionalStatus());
