@@ -10,6 +10,7 @@ using SPTarkov.Server.Core.Models.Enums;
 using SPTarkov.Server.Core.Models.Spt.Bots;
 using SPTarkov.Server.Core.Utils;
 using SPTarkov.Common.Models.Logging;
+using ZombieHorde.Shared;
 
 namespace ZombieHorde;
 
@@ -108,8 +109,8 @@ public class ZombieHordeBotLootGenerator(
             return;
         }
 
-        // Only zombies carrying the radio in their pockets receive the extra loot.
-        if (inventory.Items?.Any(item => item.SlotId == "Pockets" && item.Template == new MongoId("6abc90000000000000000001")) != true)
+        // Only zombies wearing the zombie loot pockets receive the extra loot.
+        if (inventory.Items?.Any(item => item.SlotId == "Pockets" && item.Template == new MongoId(ZombieLootContainer.TemplateId)) != true)
         {
             return;
         }
