@@ -9,6 +9,8 @@ using SPTarkov.Server.Core.Helpers.Bot;
 using SPTarkov.Server.Core.Models.Common;
 using SPTarkov.Server.Core.Models.Eft.Common.Tables;
 using SPTarkov.Server.Core.Models.Enums;
+using SPTarkov.Server.Core.Models.Enums.BaseClasses;
+using SPTarkov.Server.Core.Models.Spt.Mod;
 using SPTarkov.Server.Core.Models.Spt.Tables;
 using SPTarkov.Server.Core.Services.Modding.Custom;
 using SPTarkov.Common.Models.Logging;
@@ -84,7 +86,7 @@ public class ZombieLootContainerService(
         return Task.CompletedTask;
     }
 
-    public static SPTarkov.Server.Core.Models.Spt.Mod.NewItemFromCloneDetails CreateDefinition() => new()
+    public static NewItemFromCloneDetails CreateDefinition() => new()
     {
         ItemTplToClone = "557ffd194bdc2d28148b457f", // Pockets.
         NewId = ZombieLootContainer.TemplateId,
@@ -117,7 +119,7 @@ public class ZombieLootContainerService(
                         [
                             new GridFilter
                             {
-                                Filter = ["54009119af1c881c07000029"], // Items
+                                Filter = [BaseClasses.ITEM],
                                 ExcludedFilter = ["5448bf274bdc2dfc2f8b456a"], // Secure containers
                             },
                         ],
@@ -125,7 +127,7 @@ public class ZombieLootContainerService(
                 },
             ],
         },
-        Locales = new Dictionary<string, SPTarkov.Server.Core.Models.Spt.Mod.LocaleDetails>
+        Locales = new Dictionary<string, LocaleDetails>
         {
             ["en"] = new()
             {
