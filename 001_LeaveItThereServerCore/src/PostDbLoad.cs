@@ -11,7 +11,7 @@ using SPTarkov.Server.Core.Models.Spt.Tables;
 
 namespace LeaveItThereServer.Core;
 
-[Injectable(InjectionType.Scoped, int.MaxValue, TypePriority = 1000001)]
+[Injectable(InjectionType.Scoped, TypePriority = 1000001)]
 public class PostDbLoad(GlobalTable globals, TemplateTable templates, ModUtils modUtils) : IOnLoad
 {
     public Task OnLoadAsync(CancellationToken cancellationToken)

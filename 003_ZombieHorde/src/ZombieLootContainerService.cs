@@ -23,7 +23,6 @@ namespace ZombieHorde;
 /// </summary>
 [Injectable(
     InjectionType.Scoped,
-    typePriority: int.MaxValue,
     TypePriority = 100_001
 )]
 public class ZombieLootContainerService(
