@@ -10,7 +10,10 @@ public class LeaveItThereServerCoreTests
     private static JsonNode Load(string table, string config) =>
         Hosts.Table(Hosts.Server([("LeaveItThereServerCore", config)]).Tables, table);
 
-    private static JsonNode Unchanged(string table) => Hosts.Table(Hosts.Server([]).Tables, table);
+    /// <summary>The tables of one run without the mod, shared by every comparison.</summary>
+    private static readonly Lazy<string> UnchangedTables = new(() => Hosts.Server([]).Tables);
+
+    private static JsonNode Unchanged(string table) => Hosts.Table(UnchangedTables.Value, table);
 
     [Fact]
     public void RemovesInRaidRestrictions()
